@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace SolreTro.Contracts
+{
+    public enum EsriEditsUploadFormat
+    {
+        [EnumMember(Value = "sqlite")]
+        SQLite
+    }
+}

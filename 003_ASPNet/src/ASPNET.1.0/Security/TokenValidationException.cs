@@ -1,0 +1,10 @@
+namespace PelsaVik.Services.Common.ASPNet.Security
+{
+    public class TokenValidationException : System.Exception
+    {
+        public TokenValidationException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvreVex.Sync.Common.Settings
+{
+    public interface IConfigReader
+    {
+        string GetSetting(string name);
+    }
+}

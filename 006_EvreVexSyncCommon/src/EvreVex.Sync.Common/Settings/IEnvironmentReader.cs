@@ -1,0 +1,7 @@
+namespace EvreVex.Sync.Common.Settings
+{
+    public interface IEnvironmentReader
+    {
+        string GetEnvironmentVariable(string variable);
+    }
+}
