@@ -6,7 +6,7 @@ namespace EvreVex.Sync.Contracts.Resources
     ///  Describes a simple collection (i.e. a JSON array) of entities (e.g. pending deltas).
     /// </summary>
     public class CollectionResponseResource<T>
-        : Geospatial.Services.Common.ResourceObjects.HypermediaResource
+        : PelsaVik.Services.Common.ResourceObjects.HypermediaResource
     {
         /// <inheritdoc />
         [Newtonsoft.Json.JsonProperty("values")]

@@ -9,7 +9,7 @@ namespace EvreVex.Sync.Contracts.Resources
     ///  Describes a geodatabase sync delta.
     /// </summary>
     [DebuggerDisplay("Delta StorageId = {StorageId}")]
-    public class DeltaResource : Geospatial.Services.Common.ResourceObjects.HypermediaResource
+    public class DeltaResource : PelsaVik.Services.Common.ResourceObjects.HypermediaResource
     {
         /// <summary>
         /// The unique identifier for this delta.

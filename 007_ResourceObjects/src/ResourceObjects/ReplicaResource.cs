@@ -12,7 +12,7 @@ namespace EvreVex.Sync.Contracts.Resources
     /// </summary>
     [DebuggerDisplay("Replica StorageId = {StorageId}")]
     public class ReplicaResource
-        : Geospatial.Services.Common.ResourceObjects.HypermediaResource
+        : PelsaVik.Services.Common.ResourceObjects.HypermediaResource
     {
         /// <summary>
         /// The unique identifier for this replica.

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace SolreTro.Driver.ResourceObjects.Replication
+{
+    /// <summary>
+    /// The server generation of one layer of a replica.
+    /// </summary>
+    public class LayerServerGeneration
+    {
+        [JsonProperty("id")]
+        public long LayerId { get; set; }
+
+        [JsonProperty("serverGen")]
+        public long ServerGen { get; set; }
+    }
+}
