@@ -1,0 +1,7 @@
+namespace PelsaVik.Services.Common.Security
+{
+    public interface ITenantInfoProvider
+    {
+        ITenantInfo GetTenantInfo(string tenantId);
+    }
+}
