@@ -1,0 +1,1 @@
+<%@ Application Inherits="EvreVex.Sync.IntegrationService.WebApiApplication" Language="C#" %>
