@@ -35,7 +35,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
                 !AuthorizePrivilege.HasPrivilege(identity.Claims, RequiredPrivilege)) // claims contains required privilege
             {
                 const string message = "Not Authorized";
-                authContext.Result = new HttpStatusCodeResult(HttpStatusCode.Forbidden, message);
+                authContext.Result = new HttpStatusCodeResult((int) HttpStatusCode.Forbidden, message);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Threading.Tasks;
+using EvreVex.Sync.Contracts.Resources;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK.Extensions;
 using PelsaVik.Services.Monitoring.Contracts.Resources;
