@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 using Nimbus.MessageContracts;
 using EvreVex.Sync.Common.Logging;
