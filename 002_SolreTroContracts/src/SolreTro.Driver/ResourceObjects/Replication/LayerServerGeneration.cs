@@ -12,5 +12,11 @@ namespace SolreTro.Driver.ResourceObjects.Replication
 
         [JsonProperty("serverGen")]
         public long ServerGen { get; set; }
+
+        /// <summary>
+        /// The direction to sync this layer in; unset, the request's direction.
+        /// </summary>
+        [JsonIgnore]
+        public ReplicaSyncDirection? SyncDirection { get; set; }
     }
 }

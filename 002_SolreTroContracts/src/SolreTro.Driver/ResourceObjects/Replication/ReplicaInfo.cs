@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace SolreTro.Driver.ResourceObjects.Replication
 {
@@ -8,6 +9,13 @@ namespace SolreTro.Driver.ResourceObjects.Replication
     /// </summary>
     public class ReplicaInfo
     {
+        [JsonProperty("replicaID")]
+        public Guid ReplicaId { get; set; }
+
+        [JsonProperty("syncModel")]
+        [JsonConverter(typeof(StringEnumConverter))]
+        public SyncModel SyncModel { get; set; }
+
         [JsonProperty("replicaServerGen")]
         public long ReplicaServerGen { get; set; }
 
