@@ -6,15 +6,11 @@ using System.Web.Http;
 using System.Web.Http.Cors;
 using log4net;
 using PelsaVik.Services.Common.ASPNet.Security;
-using PelsaVik.Services.Common.Entity;
-using PelsaVik.Services.Tenancy.SDK.Extensions;
 using EvreVex.Sync.Common.Extensions;
 using EvreVex.Sync.Common.Storage;
 using EvreVex.Sync.IntegrationService.HelperClasses;
 using EvreVex.Sync.IntegrationService.Infrastructure;
 using EvreVex.Sync.Messages.Commands;
-using EvreVex.Sync.Messages.Entities;
-using EvreVex.Sync.Messages.Queries;
 
 namespace EvreVex.Sync.IntegrationService.Controllers
 {

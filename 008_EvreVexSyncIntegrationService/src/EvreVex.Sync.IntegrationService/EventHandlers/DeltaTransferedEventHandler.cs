@@ -5,7 +5,6 @@ using Nimbus;
 using Nimbus.Handlers;
 using SolreTro.Contracts.GeodatabaseEntities;
 using SolreTro.Contracts.Replication;
-using PelsaVik.Services.Common.SDK.HttpClients;
 using EvreVex.Sync.Common;
 using EvreVex.Sync.Common.Extensions;
 using EvreVex.Sync.Common.Logging;

@@ -6,7 +6,6 @@ using Microsoft.ServiceBus.Messaging;
 using Nimbus;
 using Nimbus.Handlers;
 using SolreTro.Contracts.Replication;
-using PelsaVik.Services.Common.SDK.HttpClients;
 using EvreVex.Sync.Common;
 using EvreVex.Sync.Common.Extensions;
 using EvreVex.Sync.Common.Logging;

@@ -75,7 +75,7 @@ namespace EvreVex.Sync.IntegrationService.OfflineData
                               definition.XPathSelectElement("//ns:GPSyncReplica/SyncModel", namespaceManager);
             var syncModel = ParseSyncModel(syncModelEl);
             
-            if (syncModel == EsriSyncModel.esriSyncModelPerLayer)
+            if (syncModel == EsriSyncModel.PerLayer)
             {
                 var datasets = definition.XPathSelectElements("GPSyncReplica/GPSyncDatasets/GPSyncDataset", namespaceManager);
                 if (datasets == null || !datasets.Any())
@@ -104,11 +104,11 @@ namespace EvreVex.Sync.IntegrationService.OfflineData
             {
                 if (string.Equals(syncModelVal, "esriSyncModelPerReplica", StringComparison.OrdinalIgnoreCase))
                 {
-                    syncModel = EsriSyncModel.esriSyncModelPerReplica;
+                    syncModel = EsriSyncModel.PerReplica;
                 }
                 else if (string.Equals(syncModelVal, "esriSyncModelPerLayer", StringComparison.OrdinalIgnoreCase))
                 {
-                    syncModel = EsriSyncModel.esriSyncModelPerLayer;
+                    syncModel = EsriSyncModel.PerLayer;
                 }
             }
 

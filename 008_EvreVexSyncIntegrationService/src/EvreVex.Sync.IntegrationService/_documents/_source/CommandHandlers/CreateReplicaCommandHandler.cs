@@ -59,7 +59,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                         r.UseIfHasRefreshToken(authenticator);
                         r.TransportType(TransportType.Url);
                         r.ReturnAttachmentsDataByUrl(false);
-                        r.DataFormat(DataFormat.Filegdb);
+                        r.DataFormat(DataFormat.SQLite);
 
                         r.Geometry(JToken.Parse(command.GeometryJson));
                         r.OutSpatialReference(SpatialReferences.WebMercator);

@@ -5,7 +5,7 @@ using PelsaVik.Services.Common.ASPNet.Security;
 using PelsaVik.Services.Common.Security;
 using EvreVex.Sync.IntegrationService.App_Start;
 using EvreVex.Sync.IntegrationService.Security;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Web.Http;
 
 namespace EvreVex.Sync.IntegrationService

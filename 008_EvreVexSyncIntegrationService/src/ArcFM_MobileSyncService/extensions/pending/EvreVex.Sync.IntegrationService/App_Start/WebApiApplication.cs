@@ -21,7 +21,7 @@ using Nimbus.Unity.Configuration;
 using Serilog;
 using Nito.AsyncEx;
 using Polly;
-using Microsoft.Practices.Unity;
+using Unity;
 using EvreVex.Sync.Common.Nimbus;
 
 namespace EvreVex.Sync.IntegrationService
