@@ -1,6 +1,6 @@
 // Stand-in for the Tenancy service, the Monitoring service and the Auth0 sign-in (password grant), none of which
 // can be had here. Data: data/tenants.json (tenants: alias, Auth0 domain, Auth0 apps, services), data/users.json
-// (who can sign in: email, password, name, tenant, groups) and data/auth0.pfx (the certificate and key that sign
+// (who can sign in: email, password, name, tenant, groups, an ArcGIS refresh token) and data/auth0.pfx (the certificate and key that sign
 // the RS256 tokens; each tenant app carries that certificate, PEM, as its publicKey). Statuses are kept in memory.
 using System.Buffers.Text;
 using System.Collections.Concurrent;
@@ -76,6 +76,10 @@ static partial class Stubs
                 ["tenantId"] = (string)tenant["tenantId"],
                 ["groups"] = user["groups"].DeepClone()
             };
+            if (user["esriAuthenticationRefreshToken"] != null)
+            {
+                payload["esriAuthenticationRefreshToken"] = (string)user["esriAuthenticationRefreshToken"];
+            }
             var unsigned = Base64Url.EncodeToString(Encoding.UTF8.GetBytes("{\"alg\":\"RS256\",\"typ\":\"JWT\"}")) + "." + Base64Url.EncodeToString(Encoding.UTF8.GetBytes(payload.ToJsonString()));
             using var rsa = certificate.GetRSAPrivateKey();
             var token = unsigned + "." + Base64Url.EncodeToString(rsa.SignData(Encoding.ASCII.GetBytes(unsigned), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
