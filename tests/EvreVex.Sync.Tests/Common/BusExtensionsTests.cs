@@ -11,12 +11,15 @@ namespace EvreVex.Sync.Tests.Common
 {
     public class BusExtensionsTests
     {
-        private class FailingBus : IBus
+        internal class FailingBus : IBus
         {
+            public readonly List<IBusEvent> Published = new List<IBusEvent>();
+
             public IDeadLetterQueues DeadLetterQueues => null;
 
             public async Task Publish<TBusEvent>(TBusEvent busEvent) where TBusEvent : IBusEvent
             {
+                Published.Add(busEvent);
                 await Task.Yield();
                 throw new InvalidOperationException("publish failed");
             }

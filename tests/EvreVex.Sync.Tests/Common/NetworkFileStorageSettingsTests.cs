@@ -6,7 +6,7 @@ namespace EvreVex.Sync.Tests.Common
 {
     public class NetworkFileStorageSettingsTests
     {
-        private class Reader : IConfigReader, IEnvironmentReader
+        internal class Reader : IConfigReader, IEnvironmentReader
         {
             public readonly Dictionary<string, string> Values = new Dictionary<string, string>();
 

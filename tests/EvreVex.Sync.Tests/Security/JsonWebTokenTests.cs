@@ -23,7 +23,7 @@ namespace EvreVex.Sync.Tests.Security
         private static readonly X509Certificate2 Certificate = new X509Certificate2(
             Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Security", "auth0.pfx"), "", X509KeyStorageFlags.Exportable);
 
-        private readonly ITenantInfoProvider _tenants = new InMemoryTenantInfoProvider(new[]
+        internal static readonly ITenantInfoProvider _tenants = new InMemoryTenantInfoProvider(new[]
         {
             new Tenant
             {
@@ -41,9 +41,9 @@ namespace EvreVex.Sync.Tests.Security
             }
         });
 
-        private static string Token(string audience = "arcfm", string issuer = Domain, string tenantId = "evrevex", SecurityKey key = null)
+        internal static string Token(string audience = "arcfm", string issuer = Domain, string tenantId = "evrevex", SecurityKey key = null, string group = "Mobile.Sync.User")
         {
-            var claims = new List<Claim> { new Claim("name", "Sync User"), new Claim("groups", "Mobile.Sync.User"), new Claim("groups", "Portal.Viewer") };
+            var claims = new List<Claim> { new Claim("name", "Sync User"), new Claim("groups", group), new Claim("groups", "Portal.Viewer") };
             if (tenantId != null)
             {
                 claims.Add(new Claim("tenantId", tenantId));
