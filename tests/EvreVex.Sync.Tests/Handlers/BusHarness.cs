@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SQLite;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
@@ -12,6 +13,7 @@ using System.Reflection;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using log4net;
 using Newtonsoft.Json.Linq;
 using Nimbus;
@@ -48,6 +50,18 @@ namespace EvreVex.Sync.Tests.Handlers
 
         readonly string _root = Path.Combine(Path.GetTempPath(), "bus-" + Guid.NewGuid().ToString("N"));
         readonly Bus _bus;
+
+        /// <summary>
+        /// The handlers read ConfigurationManager.AppSettings (here the test's App.config). Under Mono the first HttpContext
+        /// built in the process (the Security tests build some) hands ConfigurationManager to System.Web, which outside a web
+        /// host reads no application settings: have that happen now, once, and give ConfigurationManager its client one back.
+        /// </summary>
+        static BusHarness()
+        {
+            new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            var client = Activator.CreateInstance(Type.GetType("System.Configuration.ClientConfigurationSystem, System.Configuration"), true);
+            typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { client });
+        }
 
         public BusHarness()
         {
