@@ -269,7 +269,7 @@ namespace EvreVex.Sync.Tests.Handlers
 
             public const string Completed = "{\"replicaName\":\"r1\",\"status\":\"Completed\",\"resultUrl\":\"http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase\"}";
 
-            /// <summary>The file <c>j1.geodatabase</c> downloads.</summary>
+            /// <summary>The file <c>j1.geodatabase</c> downloads (none: 404).</summary>
             public byte[] ResultFile { get; set; }
 
             /// <summary>Each request: the last segment of its path and its decoded form.</summary>
@@ -291,7 +291,7 @@ namespace EvreVex.Sync.Tests.Handlers
                 Requests.Enqueue(new KeyValuePair<string, string>(resource, WebUtility.UrlDecode(request.Content == null ? "" : await request.Content.ReadAsStringAsync())));
                 if (resource == "j1.geodatabase")
                 {
-                    return new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(ResultFile) };
+                    return new HttpResponseMessage(ResultFile == null ? HttpStatusCode.NotFound : HttpStatusCode.OK) { Content = new ByteArrayContent(ResultFile ?? new byte[0]) };
                 }
 
                 ConcurrentQueue<string> answers;

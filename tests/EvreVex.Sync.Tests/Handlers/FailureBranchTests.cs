@@ -37,6 +37,26 @@ namespace EvreVex.Sync.Tests.Handlers
             }
         }
 
+        [Theory]
+        [InlineData(false, typeof(ReplicaFailedEvent), typeof(ReplicaTransferredEvent))]
+        [InlineData(true, typeof(DeltaFailedEvent), typeof(DeltaTransferredEvent))]
+        public async Task A_transfer_whose_result_answers_an_error_status_ends_in_its_failure_event(bool delta, Type failedType, Type transferredType)
+        {
+            using (var h = new BusHarness())
+            {
+                var storageId = Guid.NewGuid();
+                var resultUrl = new Uri("http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase");
+
+                await h.Bus.Send<IBusCommand>(delta
+                    ? (IBusCommand)new TransferDeltaCommand { StorageId = storageId, ReplicaStorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() }
+                    : new TransferReplicaCommand { StorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() });
+                var evt = await h.Event(failedType);
+
+                Assert.Contains("404", (string)evt["Error"]);
+                Assert.DoesNotContain(Directory.GetFiles(h.BusFolder, "*.json", SearchOption.AllDirectories), f => f.Contains(transferredType.FullName));
+            }
+        }
+
         [Fact]
         public async Task A_command_whose_handler_keeps_throwing_is_retried_then_ends_in_its_failure_event()
         {

@@ -58,7 +58,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
 
                         var request = new HttpRequestMessage(HttpMethod.Get, url);
                         var httpRequestTask = _arcGisClient.Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
-                        var getStreamTask = (await httpRequestTask).Content.ReadAsStreamAsync();
+                        var getStreamTask = (await httpRequestTask).EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
                         var memStream = await getStreamTask;
                         using (var fsTemp = File.OpenWrite(storagePath))

@@ -23,8 +23,11 @@ namespace EvreVex.Sync.IntegrationService.Security
             _tenancyClient = client;
             _tenantId = tenantId;
 
-            Task.Run(() => CacheAsideTenantInfo(token));
-            _mre.WaitOne();
+            var cacheTask = Task.Run(() => CacheAsideTenantInfo(token));
+            if (WaitHandle.WaitAny(new[] { _mre, ((IAsyncResult) cacheTask).AsyncWaitHandle }) == 1)
+            {
+                cacheTask.GetAwaiter().GetResult();
+            }
         }
 
         private async Task CacheAsideTenantInfo(CancellationToken token)
