@@ -228,10 +228,10 @@ namespace EvreVex.Sync.Common.ArcGisExtensions
             }
 
             var sb = new StringBuilder();
-            var num = stringToEscape.Length/MaximumLimit;
-            for (var i = 0; i <= num; i++)
+            var lastChunkIndex = stringToEscape.Length/MaximumLimit;
+            for (var i = 0; i <= lastChunkIndex; i++)
             {
-                if (i < num)
+                if (i < lastChunkIndex)
                 {
                     sb.Append(Uri.EscapeDataString(stringToEscape.Substring(MaximumLimit*i, MaximumLimit)));
                 }

@@ -53,15 +53,15 @@ namespace EvreVex.Sync.Common.ArcGisExtensions
         private static object GetPrivate(object obj, string fieldName)
         {
             var type = obj.GetType().GetTypeInfo();
-            var r = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
-            return r.GetValue(obj);
+            var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+            return field.GetValue(obj);
         }
 
         private static void SetPrivate(object obj, string fieldName, object value)
         {
             var type = obj.GetType().GetTypeInfo();
-            var r = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
-            r.SetValue(obj, value);
+            var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic);
+            field.SetValue(obj, value);
         }
 
         #endregion
