@@ -8,18 +8,18 @@ namespace EvreVex.Sync.Contracts.Resources
          : UInt32
     {
         [EnumMember(Value = "none")]
-        None = (UInt32)0,
+        None = 0,
         
         [EnumMember(Value = "created")]
-        Created = (UInt32)1 << (Int32)0,
+        Created = 1u << 0,
         
         [Obsolete, EnumMember(Value = "stored")]
-        Stored = (UInt32)1 << (Int32)1,
+        Stored = 1u << 1,
         
         [EnumMember(Value = "empty")]
-        Empty = (UInt32)1 << (Int32)2,
+        Empty = 1u << 2,
 
         [EnumMember(Value = "error")]
-        Error = (UInt32)1 << (Int32)31
+        Error = 1u << 31
     }
 }

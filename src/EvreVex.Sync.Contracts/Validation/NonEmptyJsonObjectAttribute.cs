@@ -38,8 +38,7 @@ namespace EvreVex.Sync.Contracts.Validation
             {
                 return jobj;
             }
-            jobj = value as JObject;
-            return jobj;
+            return value as JObject;
         }
 
         private bool TryParseJObject(string value, out JObject jobject)
