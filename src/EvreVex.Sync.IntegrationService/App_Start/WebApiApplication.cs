@@ -134,9 +134,9 @@ namespace EvreVex.Sync.IntegrationService
                     var largeMessageBodyStore = container.Resolve<ILargeMessageBodyStore>();
                     c.WithLargeMessageBodyStore(largeMessageBodyStore);
 
-                    var largeMesssageSize = 268435456;
-                    c.WithMaxSmallMessageSize(largeMesssageSize);
-                    c.WithMaxLargeMessageSize(largeMesssageSize);
+                    var largeMessageSize = 268435456;
+                    c.WithMaxSmallMessageSize(largeMessageSize);
+                    c.WithMaxLargeMessageSize(largeMessageSize);
                     })
                 .Build();
 

@@ -44,7 +44,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
 
             try
             {
-                DeleteReplicaDirectoryAsync(command.StorageId, GetGeneration(command.GenInfo));
+                DeleteReplicaDirectory(command.StorageId, GetGeneration(command.GenInfo));
             }
             catch (Exception ex)
             {
@@ -80,7 +80,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
             await _bus.Publish(evt);
         }
 
-        void DeleteReplicaDirectoryAsync(Guid storageId, long genId)
+        void DeleteReplicaDirectory(Guid storageId, long genId)
         {
             var fi = new FileInfo(_storageHelper.BuildFullReplicaPath(storageId, genId));
 
