@@ -41,10 +41,10 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
             {
                 var storagePath = _storageHelper.BuildFullDeltaPath(command.ReplicaStorageId, long.MaxValue);
 
-                var fiFolder = Path.GetDirectoryName(storagePath);
-                if (!Directory.Exists(fiFolder))
+                var folder = Path.GetDirectoryName(storagePath);
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(fiFolder);
+                    Directory.CreateDirectory(folder);
                 }
 
                 var transferEvent = command.CopyToNew<DeltaTransferredEvent>();
@@ -60,10 +60,10 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                         var httpRequestTask = _arcGisClient.Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
                         var getStreamTask = (await httpRequestTask).EnsureSuccessStatusCode().Content.ReadAsStreamAsync();
 
-                        var memStream = await getStreamTask;
+                        var responseStream = await getStreamTask;
                         using (var fsTemp = File.OpenWrite(storagePath))
                         {
-                            memStream.CopyTo(fsTemp);
+                            responseStream.CopyTo(fsTemp);
 
                             fsTemp.Flush();
 
