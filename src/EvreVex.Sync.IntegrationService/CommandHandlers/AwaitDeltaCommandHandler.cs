@@ -71,7 +71,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
 
             var job = await _arcGisClient.FeatureService.CheckJobStatusAsync(command.JobStatusUri, r => r.UseIfHasRefreshToken(authenticator)).ConfigureAwait(false);
 
-            _log.DebugFormat("Delta {0} AGS job status = {1:G}", (object)command.StorageId, (object)job.Status);
+            _log.DebugFormat("Delta {0} AGS job status = {1:G}", command.StorageId, job.Status);
 
             switch (job.Status)
             {

@@ -96,12 +96,12 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                                       case SyncModel.None:
                                           r.SyncDirection(ReplicaSyncDirection.Bidirectional);
                                           r.ReplicaServerGeneration(command.GenInfo.ServerGen);
-                                          r.SyncLayers(default(LayerServerGeneration[]));
+                                          r.SyncLayers(null);
                                           break;
 
                                       // per-layer
                                       case SyncModel.PerLayer:
-                                          r.ReplicaServerGeneration(default(long?));
+                                          r.ReplicaServerGeneration(null);
                                           OverrideSyncDirection(replicaInfo.LayerServerGenerations, ReplicaSyncDirection.Bidirectional);
                                           r.SyncLayers(replicaInfo.LayerServerGenerations);
                                           break;

@@ -75,7 +75,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                     catch (Exception ex)
                     {
                         var failMessage = new AggregateException("Error transferring the delta", ex);
-                        IBusEvent failEvent = (transferEvent as ISupportsFailurePublication).CreateFailureEvent(failMessage);
+                        IBusEvent failEvent = transferEvent.CreateFailureEvent(failMessage);
 
                         await _bus.Publish(failEvent);
                     }

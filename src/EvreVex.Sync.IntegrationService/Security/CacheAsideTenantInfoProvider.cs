@@ -43,8 +43,6 @@ namespace EvreVex.Sync.IntegrationService.Security
 
                 try
                 {
-                    var _ = _tenant;
-
                     _tenant = await GetTenantInfoFromStorageAsync();
                 }
                 catch (Exception e)
