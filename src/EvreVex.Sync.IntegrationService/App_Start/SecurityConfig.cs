@@ -40,12 +40,12 @@ namespace EvreVex.Sync.IntegrationService
         internal static IEnumerable<ISecurityGroup> GetSecurityGroups(string tenantId)
         {
             Func<ImmutableHashSet<Privilege>> adminPrivileges = () => ImmutableHashSet.Create<Privilege>(
-                 new Privilege("DownloadReplica"),
-                 new Privilege("DownloadDelta"));
+                 new Privilege(MobileSyncIntegrationServicePrivileges.DownloadReplica),
+                 new Privilege(MobileSyncIntegrationServicePrivileges.DownloadDelta));
 
             Func<ImmutableHashSet<Privilege>> userPrivileges = () => ImmutableHashSet.Create<Privilege>(
-                 new Privilege("DownloadReplica"),
-                 new Privilege("DownloadDelta"));
+                 new Privilege(MobileSyncIntegrationServicePrivileges.DownloadReplica),
+                 new Privilege(MobileSyncIntegrationServicePrivileges.DownloadDelta));
 
             return new List<SecurityGroup>()
             {

@@ -10,6 +10,7 @@ using EvreVex.Sync.Common.Extensions;
 using EvreVex.Sync.Common.Storage;
 using EvreVex.Sync.IntegrationService.HelperClasses;
 using EvreVex.Sync.IntegrationService.Infrastructure;
+using EvreVex.Sync.IntegrationService.Security;
 using EvreVex.Sync.Messages.Commands;
 
 namespace EvreVex.Sync.IntegrationService.Controllers
@@ -33,7 +34,7 @@ namespace EvreVex.Sync.IntegrationService.Controllers
         /// Used by Page clients to fetch the replica data for export purposes.
         /// </summary>
         [Route("api/replicas/{replicaStorageId}/{genid}", Name = "GetReplica")]
-        [AuthorizePrivilege("DownloadReplica")]
+        [AuthorizePrivilege(MobileSyncIntegrationServicePrivileges.DownloadReplica)]
         public HttpResponseMessage GetReplica(Guid replicaStorageId, long genId = 0)
         {
             var replicaDirPath = _storageHelper.BuildReplicaDirectoryPath(replicaStorageId);
@@ -57,7 +58,7 @@ namespace EvreVex.Sync.IntegrationService.Controllers
         /// Used by Page clients to fetch the delta data for export purposes.
         /// </summary>
         [Route("api/replicas/{replicaStorageId}/deltas/{genId}", Name = "GetDelta")]
-        [AuthorizePrivilege("DownloadReplica")]
+        [AuthorizePrivilege(MobileSyncIntegrationServicePrivileges.DownloadReplica)]
         public HttpResponseMessage GetDelta(Guid replicaStorageId, long genId)
         {
             var deltaFile = _storageHelper.BuildFullZippedDeltaPath(replicaStorageId, genId);
