@@ -18,12 +18,12 @@ namespace PelsaVik.Services.Common.ASPNet.Filters
         // match that ends with "FeatureServer" with nothing else is valid
         public override bool IsValid(object value)
         {
-            string v = GetUriString(value);
-            if (string.IsNullOrEmpty(v))
+            string uriString = GetUriString(value);
+            if (string.IsNullOrEmpty(uriString))
                 return true;
 
             const RegexOptions options = RegexOptions.Singleline | RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase;
-            return Regex.IsMatch(v, RegEx, options);
+            return Regex.IsMatch(uriString, RegEx, options);
         }
 
         private string GetUriString(object value)

@@ -15,7 +15,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
 
         public ITenantInfo GetTenantInfo(string tenantId)
         {
-            return _tenants.FirstOrDefault(g => g.TenantId == tenantId);
+            return _tenants.FirstOrDefault(tenant => tenant.TenantId == tenantId);
         }
     }
 }

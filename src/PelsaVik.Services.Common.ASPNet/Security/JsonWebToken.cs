@@ -19,7 +19,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
         private const string ClaimTypeForUpn = "upn";
         private static readonly string[] ClaimsToExclude = { "iss", "sub", "aud", "exp", "iat" };
 
-        public static ClaimsPrincipal ValidateToken(string token, ITenantInfoProvider tenantInfoProvier, string appName)
+        public static ClaimsPrincipal ValidateToken(string token, ITenantInfoProvider tenantInfoProvider, string appName)
         {
             JwtSecurityToken jwt = new JwtSecurityToken(token);
             var claim = jwt.Claims.FirstOrDefault(c => c.Type == ClaimTypeForTenantId);
@@ -29,7 +29,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
             }
             else
             {
-                ITenantInfo info = tenantInfoProvier.GetTenantInfo(claim.Value);
+                ITenantInfo info = tenantInfoProvider.GetTenantInfo(claim.Value);
                 if (info == null)
                 {
                     throw new TokenValidationException("Not configured to use this application");
@@ -72,20 +72,20 @@ namespace PelsaVik.Services.Common.ASPNet.Security
             {
                 if (claims.Any(c => c.Type == claimType))
                 {
-                    Claim username = new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", claims.First(c => c.Type == claimType).Value, "http://www.w3.org/2001/XMLSchema#string", issuer, issuer);
+                    Claim username = new Claim(ClaimTypes.Name, claims.First(c => c.Type == claimType).Value, ClaimValueTypes.String, issuer, issuer);
                     claims.Add(username);
                     break;
                 }
             }
             if (claims.Any(c => c.Type == ClaimTypeForTenantId))
             {
-                Claim tenant = new Claim("http://schemas.miner.com/claims/TenantID", claims.First(c => c.Type == ClaimTypeForTenantId).Value, "http://www.w3.org/2001/XMLSchema#string", issuer, issuer);
+                Claim tenant = new Claim("http://schemas.miner.com/claims/TenantID", claims.First(c => c.Type == ClaimTypeForTenantId).Value, ClaimValueTypes.String, issuer, issuer);
                 claims.Add(tenant);
             }
 
             if (claims.Any(c => c.Type == ClaimTypeForUpn))
             {
-                Claim upn = new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/upn", claims.First(c => c.Type == ClaimTypeForUpn).Value, "http://www.w3.org/2001/XMLSchema#string", issuer, issuer);
+                Claim upn = new Claim(ClaimTypes.Upn, claims.First(c => c.Type == ClaimTypeForUpn).Value, ClaimValueTypes.String, issuer, issuer);
                 claims.Add(upn);
             }
 
@@ -110,12 +110,12 @@ namespace PelsaVik.Services.Common.ASPNet.Security
                 }
                 else
                 {
-                    Claim claim2 = new Claim(type, claim.Value, claim.ValueType, issuer, issuer, claimsIdentity);
-                    claimsIdentity.AddClaim(claim2);
+                    Claim reissuedClaim = new Claim(type, claim.Value, claim.ValueType, issuer, issuer, claimsIdentity);
+                    claimsIdentity.AddClaim(reissuedClaim);
                 }
             }
 
-            claimsIdentity.AddClaim(new Claim("http://schemas.miner.com/claims/id_token", rawToken, "http://www.w3.org/2001/XMLSchema#string", issuer, issuer));
+            claimsIdentity.AddClaim(new Claim("http://schemas.miner.com/claims/id_token", rawToken, ClaimValueTypes.String, issuer, issuer));
 
             return claimsIdentity;
         }
