@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Claims;
-using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -30,7 +29,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
                     var httpContext = HttpContext.Current;
                     var authenticated = httpContext.User?.Identity?.IsAuthenticated;
 
-                    if (!(authenticated.HasValue? authenticated.GetValueOrDefault(): false))
+                    if (authenticated != true)
                     {
                         var authorization = request.Headers.Authorization;
                         if (authorization != null)
@@ -41,7 +40,7 @@ namespace PelsaVik.Services.Common.ASPNet.Security
                             principal = _authenticator.CreateClaimsPrincipal(scheme, credentials);
                             request.Properties[Authentication.MessagePrincipalKeyScheme] = scheme;
                             request.Properties[Authentication.MessagePrincipalKey] = principal;
-                            httpContext.User = (IPrincipal)principal;    //this is required for the AuthorizeAttribute
+                            httpContext.User = principal;    //this is required for the AuthorizeAttribute
                         }
                         else
                         {

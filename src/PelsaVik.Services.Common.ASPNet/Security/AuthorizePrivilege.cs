@@ -54,15 +54,14 @@ namespace PelsaVik.Services.Common.ASPNet.Security
                             "Must call configure before this method is used");
             }
 
-            var userGroupNames = ImmutableHashSet.ToImmutableHashSet(claims.GetGroupNames());
+            var userGroupNames = claims.GetGroupNames().ToImmutableHashSet();
             string tenantId;
 
-            if (!(claims.TryGetTenantId(out tenantId)))
+            if (!claims.TryGetTenantId(out tenantId))
                 return false;
-            {
-                var authorities = _groupProvider.GetSecurityGroupsForUser(userGroupNames, tenantId);
-                return HasPrivilege(privileges, authorities);
-            }
+
+            var authorities = _groupProvider.GetSecurityGroupsForUser(userGroupNames, tenantId);
+            return HasPrivilege(privileges, authorities);
         }
 
         /// <summary>
