@@ -57,7 +57,14 @@ namespace EvreVex.Sync.IntegrationService
                 {
                     _log.Error("Error while trying to report status to monitoring service", e);
                 }
-                await Task.Delay(TimeSpan.FromMinutes(5), _cancellation.Token);
+                try
+                {
+                    await Task.Delay(TimeSpan.FromMinutes(5), _cancellation.Token);
+                }
+                catch (TaskCanceledException)
+                {
+                    // Stop was called; the loop ends.
+                }
             }
 
             _log.Debug("Service status monitor stopped");

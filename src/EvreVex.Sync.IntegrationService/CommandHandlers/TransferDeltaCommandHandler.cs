@@ -88,7 +88,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                 var failEvent = command.CreateFailureEvent(exception);
                 _log.Publishing(failEvent);
 
-                Bus.Publish(failEvent);
+                return Bus.Publish(failEvent);
             }
 
             return Task.Delay(0);

@@ -87,7 +87,7 @@ namespace EvreVex.Sync.IntegrationService.CommandHandlers
                 var failEvent = command.CreateFailureEvent(exception);
                 _log.Publishing(failEvent);
 
-                Bus.Publish(failEvent);
+                return Bus.Publish(failEvent);
             }
 
             return Task.FromResult(0);

@@ -35,6 +35,12 @@ namespace EvreVex.Sync.IntegrationService.SQLiteExtensions
 
         private static string ConvertUriToUnc(string path)
         {
+            // A local drive (file:///C:/...) keeps its drive path; anything else names a share.
+            path = Regex.Replace(
+                path,
+                "^file:/*(?=[a-z]:)",
+                string.Empty,
+                RegexOptions.Singleline | RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
             path = Regex.Replace(
                 path,
                 "^file:/*",

@@ -57,6 +57,26 @@ namespace EvreVex.Sync.Tests.Handlers
             }
         }
 
+        [Theory]
+        [InlineData(false, typeof(ReplicaFailedEvent), typeof(TransferReplicaCommand))]
+        [InlineData(true, typeof(DeltaFailedEvent), typeof(TransferDeltaCommand))]
+        public async Task A_transfer_that_can_make_neither_its_folder_nor_its_failure_event_is_retried_then_dead_lettered(bool delta, Type failedType, Type commandType)
+        {
+            using (var h = new BusHarness())
+            {
+                var storageId = Guid.NewGuid();
+                File.WriteAllText(Path.Combine(h.Storage, storageId.ToString("D")), "");
+                File.WriteAllText(Path.Combine(h.BusFolder, failedType.FullName), "");
+                var resultUrl = new Uri("http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase");
+
+                await h.Bus.Send<IBusCommand>(delta
+                    ? (IBusCommand)new TransferDeltaCommand { StorageId = storageId, ReplicaStorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() }
+                    : new TransferReplicaCommand { StorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() });
+
+                await BusHarness.Until(() => Directory.GetFiles(Path.Combine(h.BusFolder, "deadletter"), "*.json", SearchOption.AllDirectories).SingleOrDefault(f => f.Contains(commandType.FullName)));
+            }
+        }
+
         [Fact]
         public async Task A_command_whose_handler_keeps_throwing_is_retried_then_ends_in_its_failure_event()
         {

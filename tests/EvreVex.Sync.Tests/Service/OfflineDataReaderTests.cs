@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
 using EvreVex.Sync.IntegrationService.OfflineData;
+using EvreVex.Sync.IntegrationService.SQLiteExtensions;
 using Xunit;
 
 namespace EvreVex.Sync.Tests.Service
@@ -39,6 +40,18 @@ namespace EvreVex.Sync.Tests.Service
         private static string Dataset(int layerId, string name, long gen)
         {
             return $"<GPSyncDataset><LayerID>{layerId}</LayerID><DatasetName>{name}</DatasetName><ReplicaServerGen>{gen}</ReplicaServerGen></GPSyncDataset>";
+        }
+
+        [Theory]
+        [InlineData("file:///C:/data/replica.geodatabase", @"C:\data\replica.geodatabase")]
+        [InlineData("file://server/share/replica.geodatabase", @"\\\\server\share\replica.geodatabase")]
+        public void A_file_uri_to_a_drive_opens_the_drive_path_and_one_to_a_share_the_doubled_unc_path(string uri, string dataSource)
+        {
+            var builder = new SQLiteConnectionStringBuilder();
+
+            builder.SetFilePathDataSource(uri);
+
+            Assert.Equal(dataSource, builder.DataSource);
         }
 
         [Fact]

@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 using System.Threading;
 using EvreVex.Sync.IntegrationService;
 using EvreVex.Sync.Tests.Common;
 using EvreVex.Sync.Tests.Monitoring;
 using log4net;
+using log4net.Appender;
+using log4net.Config;
 using Newtonsoft.Json.Linq;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Monitoring.SDK.Shared;
@@ -26,17 +29,24 @@ namespace EvreVex.Sync.Tests.Service
                 var environment = new NetworkFileStorageSettingsTests.Reader();
                 environment.Values["COMPUTERNAME"] = "SYNC01";
                 environment.Values["USERDNSDOMAIN"] = "evrevex.example";
+                var memory = new MemoryAppender();
+                BasicConfigurator.Configure(memory);
                 var monitor = new ServiceStatusMonitor(LogManager.GetLogger("test"), environment, client);
 
                 monitor.Start();
                 SpinWait.SpinUntil(() => handler.Sent.Count > 0, 10000);
                 monitor.Stop();
+                if (!SpinWait.SpinUntil(() => memory.GetEvents().Any(e => e.RenderedMessage == "Service status monitor stopped"), 10000))
+                {
+                    throw new TimeoutException("The monitor did not stop");
+                }
+
                 return handler.Sent[0].Body;
             }
         }
 
         [Fact]
-        public void Start_reports_the_service_server_tenant_version_and_bus()
+        public void Start_reports_the_service_server_tenant_version_and_bus_and_Stop_ends_the_loop()
         {
             var domain = AppDomain.CreateDomain("monitor", null, AppDomain.CurrentDomain.SetupInformation);
             var reporter = (Reporter)domain.CreateInstanceAndUnwrap(typeof(Reporter).Assembly.FullName, typeof(Reporter).FullName);
