@@ -24,9 +24,13 @@ namespace SolreTro.Contracts.Converters
             {
                 millis = ((DateTimeOffset)value).AsUnixTimestampMillis();
             }
+            else if (value is long || value is int)
+            {
+                millis = Convert.ToInt64(value);
+            }
             else
             {
-                throw new JsonSerializationException(string.Format("Unexpected value when converting date. Expected DateTime or DateTimeOffset, got {0}.", value.GetType().Name));
+                throw new JsonSerializationException(string.Format("Unexpected value when converting date. Expected DateTime, DateTimeOffset, long or int, got {0}.", value.GetType().Name));
             }
 
             writer.WriteValue(millis);
@@ -81,7 +85,7 @@ namespace SolreTro.Contracts.Converters
                         }
                         else
                         {
-                            result = 0;
+                            result = Convert.ChangeType(millis, targetType);
                         }
                     }
                     break;

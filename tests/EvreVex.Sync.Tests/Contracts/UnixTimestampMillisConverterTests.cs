@@ -14,6 +14,12 @@ namespace EvreVex.Sync.Tests.Contracts
 
             [JsonConverter(typeof(UnixTimestampMillisConverter))]
             public DateTime? Maybe { get; set; }
+
+            [JsonConverter(typeof(UnixTimestampMillisConverter))]
+            public long Millis { get; set; }
+
+            [JsonConverter(typeof(UnixTimestampMillisConverter))]
+            public int Seconds { get; set; }
         }
 
         [Fact]
@@ -30,6 +36,17 @@ namespace EvreVex.Sync.Tests.Contracts
         }
 
         [Fact]
+        public void Long_and_int_values_go_out_and_come_back_as_they_are()
+        {
+            var json = JsonConvert.SerializeObject(new Dated { Millis = 1577934245678, Seconds = 1577934245 });
+            var back = JsonConvert.DeserializeObject<Dated>(json);
+
+            Assert.Contains("\"Millis\":1577934245678", json);
+            Assert.Equal(1577934245678, back.Millis);
+            Assert.Equal(1577934245, back.Seconds);
+        }
+
+        [Fact]
         public void Null_reads_only_into_a_nullable_date()
         {
             Assert.Null(JsonConvert.DeserializeObject<Dated>("{\"Maybe\":null}").Maybe);
@@ -40,7 +57,7 @@ namespace EvreVex.Sync.Tests.Contracts
         public void A_string_or_a_non_date_value_is_refused()
         {
             Assert.Throws<JsonSerializationException>(() => JsonConvert.DeserializeObject<Dated>("{\"On\":\"yesterday\"}"));
-            Assert.Throws<JsonSerializationException>(() => new UnixTimestampMillisConverter().WriteJson(new JsonTextWriter(new System.IO.StringWriter()), 5L, new JsonSerializer()));
+            Assert.Throws<JsonSerializationException>(() => new UnixTimestampMillisConverter().WriteJson(new JsonTextWriter(new System.IO.StringWriter()), "yesterday", new JsonSerializer()));
         }
     }
 }
