@@ -11,6 +11,14 @@ namespace EvreVex.Sync.Tests.Handlers
 {
     public class FailureBranchTests
     {
+        private static IBusCommand Transfer(bool delta, Guid storageId)
+        {
+            var resultUrl = new Uri("http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase");
+            return delta
+                ? (IBusCommand)new TransferDeltaCommand { StorageId = storageId, ReplicaStorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() }
+                : new TransferReplicaCommand { StorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() };
+        }
+
         [Theory]
         [InlineData(false, "Failed", typeof(ReplicaFailedEvent), "Create replica job failed")]
         [InlineData(false, null, typeof(ReplicaFailedEvent), "Exceeded timeout")]
@@ -45,11 +53,8 @@ namespace EvreVex.Sync.Tests.Handlers
             using (var h = new BusHarness())
             {
                 var storageId = Guid.NewGuid();
-                var resultUrl = new Uri("http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase");
 
-                await h.Bus.Send<IBusCommand>(delta
-                    ? (IBusCommand)new TransferDeltaCommand { StorageId = storageId, ReplicaStorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() }
-                    : new TransferReplicaCommand { StorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() });
+                await h.Bus.Send(Transfer(delta, storageId));
                 var evt = await h.Event(failedType);
 
                 Assert.Contains("404", (string)evt["Error"]);
@@ -67,11 +72,8 @@ namespace EvreVex.Sync.Tests.Handlers
                 var storageId = Guid.NewGuid();
                 File.WriteAllText(Path.Combine(h.Storage, storageId.ToString("D")), "");
                 File.WriteAllText(Path.Combine(h.BusFolder, failedType.FullName), "");
-                var resultUrl = new Uri("http://127.0.0.1:5100/arcgis/rest/directories/arcgisoutput/j1.geodatabase");
 
-                await h.Bus.Send<IBusCommand>(delta
-                    ? (IBusCommand)new TransferDeltaCommand { StorageId = storageId, ReplicaStorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() }
-                    : new TransferReplicaCommand { StorageId = storageId, JobResultUrl = resultUrl, Jwt = BusHarness.Jwt() });
+                await h.Bus.Send(Transfer(delta, storageId));
 
                 await BusHarness.Until(() => Directory.GetFiles(Path.Combine(h.BusFolder, "deadletter"), "*.json", SearchOption.AllDirectories).SingleOrDefault(f => f.Contains(commandType.FullName)));
             }
